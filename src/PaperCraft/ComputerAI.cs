@@ -73,7 +73,7 @@ namespace PaperCraft
                 string unitType = string.Empty;
                 // How many of each type the current money affords, by integer division; for
                 // example, 250 money at a cost of 100 gives 2.
-                int[] maxBuy = new int[] {game.moneyPlayer[computerTeam] / game.unitCost["soldier"], game.moneyPlayer[computerTeam] / game.unitCost["tank"], game.moneyPlayer[computerTeam] / game.unitCost["helicopter"], game.moneyPlayer[computerTeam] / game.unitCost["ship"] };
+                int[] maxBuy = new int[] {game.moneyPlayer[computerTeam] / game.unitCost["soldier"], game.moneyPlayer[computerTeam] / game.unitCost["tank"], game.moneyPlayer[computerTeam] / game.unitCost["helicopter"], game.moneyPlayer[computerTeam] / game.unitCost["boat"] };
                 int playerSoldierCount = game.CheckUnits(game.playerTeam, Unit.unitTypes.Soldier);
                 int playerTankCount = game.CheckUnits(game.playerTeam, Unit.unitTypes.Tank);
                 int playerHeliCount = game.CheckUnits(game.playerTeam, Unit.unitTypes.Helicopter);
@@ -169,11 +169,10 @@ namespace PaperCraft
         }
         private bool CheckUnitsInAction()
         {
-            // The loop returns on the first unit, so only that unit's action or movement state is
-            // checked.
+            // Whether any of the computer's units is in action or moving.
             foreach (Unit unit in game.units[computerTeam] as List<Unit>)
             {
-                return (unit.isInAction || unit.isMoving);
+                if (unit.isInAction || unit.isMoving) return true;
             }
             return false;
         }
@@ -335,7 +334,7 @@ namespace PaperCraft
 
         IEnumerator ChooseUnitCo(bool same = false)
         {
-            // Waits three seconds, then until no move is in progress and the first unit is idle.
+            // Waits three seconds, then until no move is in progress and every unit is idle.
             yield return new WaitForSeconds(3f);
             
             do {
@@ -504,7 +503,7 @@ namespace PaperCraft
             int num = 0;
             if (game.difficulty == GameController.difficultyLevels.EASY)
             {
-                // On EASY, heading toward the own command base happens only on every third turn.
+                // On EASY, heading toward the player's command base happens only on every third turn.
                 if (turns % 3 == 0)
                 {
                     tileNode = CheckForEmptySpace(game.myCommandBase.GetComponent<Unit>().node, unitCurrent.tileLevel, true, unitCurrent.moveRange);
