@@ -48,9 +48,7 @@ public class FadeAtDistance : MonoBehaviour
 		}
 		if (target)
 		{
-			// The local position is compared against the target's world position, so results only
-			// match when the parent sits at the origin.
-			distance = (transform.localPosition - target.transform.position).magnitude;
+			distance = (transform.position - target.transform.position).magnitude;
 			distance = Mathf.Clamp(distance, minimumDistance, maximumDistance);
 			// Maps the clamped distance to 0..1; for example, a distance of 10 with the 8–12 range
 			// gives 0.5. Equal min and max would divide by zero.
@@ -67,12 +65,7 @@ public class FadeAtDistance : MonoBehaviour
         foreach (Renderer rend in renderers) {
             if (rend)
             {
-                foreach (List<Material> list in mats)
-                {
-                    // Every renderer ends up with the last renderer's material list, since each
-                    // assignment overwrites the one before.
-                    rend.materials = list.ToArray();
-                }
+                rend.materials = mats[System.Array.IndexOf(renderers, rend)].ToArray();
             }
         }
 	}
