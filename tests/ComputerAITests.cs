@@ -156,6 +156,19 @@ public class ComputerAITests
     }
 
     [Fact]
+    public void AUnitWithNowhereToGoGivesWayToAnother()
+    {
+        Tile(5, 5).tileTypeMask = TileNode.TileType.Water;
+        Tile(6, 4).tileTypeMask = TileNode.TileType.Water;
+        game.SpawnUnit(1, "tank", Tile(6, 5));
+        Unit free = game.SpawnUnit(1, "tank", Tile(4, 2));
+        PassPlayerTurn();
+
+        Assert.True(RunUntil(() => game.currPlayerTurn == game.playerTeam, 120));
+        Assert.NotEqual(Tile(4, 2), free.node);
+    }
+
+    [Fact]
     public void AWoundedUnitWalksBackToItsBaseAndHeals()
     {
         Unit tank = game.SpawnUnit(1, "tank", Tile(2, 5));

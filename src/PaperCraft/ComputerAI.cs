@@ -554,6 +554,7 @@ namespace PaperCraft
             }
             if (moveToNode == null)
             {
+                IsPerformingMove = false;
                 ChooseUnit(false);
                 return;
             }
