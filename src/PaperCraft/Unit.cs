@@ -77,6 +77,7 @@ namespace PaperCraft
             {
                 return null;
             }
+            TileNode[] map = game.map;
             Dictionary<TileNode, TileNode> cameFrom = new Dictionary<TileNode, TileNode> { { node, null } };
             Queue<TileNode> open = new Queue<TileNode>();
             open.Enqueue(node);
@@ -92,7 +93,7 @@ namespace PaperCraft
                     }
                     return path;
                 }
-                foreach (TileNode next in game.map)
+                foreach (TileNode next in map)
                 {
                     if (!cameFrom.ContainsKey(next) && current.IsDirectNeighbour(next) && CanStandOn(next, _unitInWay && next != goal))
                     {
@@ -124,6 +125,7 @@ namespace PaperCraft
 
         public void Attack(Unit target, int damage, bool retaliation)
         {
+            GameController game = this.game;
             ComputerAI ai = game.GetComponent<ComputerAI>();
             if (target.gameObject == ai.commandCenter)
             {
