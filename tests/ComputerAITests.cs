@@ -99,6 +99,8 @@ public class ComputerAITests
     {
         Unit tank = game.SpawnUnit(1, "tank", Tile(3, 3));
         Unit soldier = game.SpawnUnit(0, "soldier", Tile(3, 2));
+        // A second enemy in range: still one hit a move.
+        game.SpawnUnit(0, "soldier", Tile(4, 2));
         int damage = game.CalculateDamage("Soldier", tank, 100);
         PassPlayerTurn();
 

@@ -379,6 +379,7 @@ namespace PaperCraft
                                 bBreak = true;
                                 state = states.CAN_ATTACK;
                                 AiDecide();
+                                break;
                             }
                         }
                     }
