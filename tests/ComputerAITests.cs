@@ -78,20 +78,22 @@ public class ComputerAITests
     }
 
     [Fact]
-    public void BuysNothingAndPaysNothingWithTooLittleMoneyOrNoFreeTile()
+    public void BuysNothingAndPaysNothingWithTooLittleMoneyOrNoFreeTileThenHandsTheTurnBack()
     {
         game.SpawnUnit(0, "soldier", Tile(1, 1));
         game.moneyPlayer[1] = 50;
         PassPlayerTurn();
-        RunUntil(() => false, 10);
+        // No unit of the computer's can move: its moves are spent.
+        Assert.True(RunUntil(() => game.currPlayerTurn == game.playerTeam, 60));
         Assert.Equal((50, 1), (game.moneyPlayer[1], game.CheckAllUnitsCount(1)));
 
         game.moneyPlayer[1] = 1000;
         Tile(6, 5).tileTypeMask = TileNode.TileType.Water;
         Tile(7, 4).tileTypeMask = TileNode.TileType.Water;
-        ai.ChooseUnit(false);
-        RunUntil(() => false, 10);
-        Assert.Equal((1000, 1), (game.moneyPlayer[1], game.CheckAllUnitsCount(1)));
+        game.SpawnUnit(1, "outpost", Tile(0, 5));
+        PassPlayerTurn();
+        Assert.True(RunUntil(() => game.currPlayerTurn == game.playerTeam, 60));
+        Assert.Equal((1000, 2), (game.moneyPlayer[1], game.CheckAllUnitsCount(1)));
     }
 
     [Fact]

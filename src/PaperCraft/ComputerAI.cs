@@ -404,16 +404,24 @@ namespace PaperCraft
                         }
                     }
                     unitCurrent = unitPrev;
-                    AiDecide();
+                    if (unitCurrent) {
+                        AiDecide();
+                        yield break;
+                    }
                 } else {
                     if (game.units[computerTeam][0].isMobile) {
                         unitCurrent = game.units[computerTeam][0];
                         AiDecide();
+                        yield break;
                     } else {
                         game.CheckForWinner();
                     }
                 }
             }
+            // No unit can act: the move is spent and another choice made.
+            IsPerformingMove = false;
+            game.UseMove(1);
+            ChooseUnit(false);
         }
         public void AiDecide()
         {
