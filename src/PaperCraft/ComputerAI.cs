@@ -396,7 +396,6 @@ namespace PaperCraft
                         Unit _unit = game.units[computerTeam][Random.Range(0, game.units[computerTeam].Count)];
                         if (_unit.isMobile) {
                             unitPrev = _unit;
-                            unitCurrent = unitPrev;
                         }
                         tries++;
                         if (tries > 20) {
