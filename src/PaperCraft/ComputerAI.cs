@@ -431,11 +431,11 @@ namespace PaperCraft
             if ((unitCurrent.health > 10 || state == states.CAN_ATTACK) && !baseUnderAttack || (baseUnderAttack && unitCurrent.node.TileCountTo(commandCenter.GetComponent<Unit>().node) <= unitCurrent.moveRange)) {
                 baseUnderAttack = false;
                 int index = enemyResultList.IndexOf(GetClosestEnemy());
-                // Scanning starts at the closest enemy's index, so enemies listed before it are
-                // never considered.
-                for (int i = index; i < enemyResultList.Count; i++)
+                // Scanning starts at the closest enemy's index and wraps around to the enemies
+                // listed before it.
+                for (int i = 0; i < enemyResultList.Count; i++)
                 {
-                    Unit unit = enemyResultList[i];
+                    Unit unit = enemyResultList[(index + i) % enemyResultList.Count];
                     int num = unitCurrent.node.TileCountTo(unit.node);
                     bool flag2 = unitCurrent.CanAttack(unit) || unitCurrent.node.IsInRange(unit.node, unitCurrent.attackRange);
                     bool flag3 = true;
