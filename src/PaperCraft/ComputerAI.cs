@@ -44,8 +44,7 @@ namespace PaperCraft
         {
             if (losses.ContainsKey(_type))
             {
-                int num = losses[_type];
-                losses[_type] = num + 1;
+                losses[_type]++;
             }
         }
         public int GetLosses(string _type)
@@ -143,7 +142,7 @@ namespace PaperCraft
                     return true;
                 }
             }
-            return false; ;
+            return false;
         }
         void UpdateEnemyResultList()
         {
@@ -170,7 +169,7 @@ namespace PaperCraft
         private bool CheckUnitsInAction()
         {
             // Whether any of the computer's units is in action or moving.
-            foreach (Unit unit in game.units[computerTeam] as List<Unit>)
+            foreach (Unit unit in game.units[computerTeam])
             {
                 if (unit.isInAction || unit.isMoving) return true;
             }
@@ -186,7 +185,6 @@ namespace PaperCraft
             TileNode neighbourNode = _node.GetClosestNeighboringNode(tileCount, unitCurrent.tileLevel);
             List<TileNode> neighbours = _node.GetAllInRange(tileCount, _tile, _unitInWay, false, true);
 
-            int NumberOfNeighbours = neighbours.Count;
             if (neighbourNode != null)
             {
                 if (neighbourNode.tileTypeMask == _tile)
@@ -266,8 +264,7 @@ namespace PaperCraft
         {
             Unit result = null;
             float num = float.PositiveInfinity;
-            Vector3 zero = Vector3.zero;
-            zero = unitCurrent.transform.position;
+            Vector3 position = unitCurrent.transform.position;
             using (List<Unit>.Enumerator enumerator = enemyResultList.GetEnumerator())
             {
                 while (enumerator.MoveNext())
@@ -275,7 +272,7 @@ namespace PaperCraft
                     Unit unit = enumerator.Current;
                     if (unit != null)
                     {
-                        Vector3 vector = unit.transform.position - zero;
+                        Vector3 vector = unit.transform.position - position;
                         float sqrMagnitude = vector.sqrMagnitude;
                         if (sqrMagnitude < num)
                         {
@@ -363,11 +360,10 @@ namespace PaperCraft
             bool checkNearbyEnemy = false;
             repeat = 0;
             bool bBreak = false;
-            // bBreakRand and nCnt are computed here but take no part in the choice below.
+            // bBreakRand is drawn here but takes no part in the choice below.
             int bBreakRand = Random.Range(0, game.units[computerTeam].Count);
-            int nCnt = 0;
             if (game.units[computerTeam].Count > 0) {
-                foreach (Unit compUnit in game.units[computerTeam]  as List<Unit>) {
+                foreach (Unit compUnit in game.units[computerTeam]) {
                     foreach (Unit enemyUnit in enemyResultList) {
                         if (compUnit.isMobile) {
                             // The first mobile unit with any enemy inside its attack range acts at
@@ -386,7 +382,6 @@ namespace PaperCraft
                     if (bBreak) {
                         yield break;
                     }
-                    nCnt++;
                 }
                 if (!checkNearbyEnemy && game.units[computerTeam].Count > 1) {
                     int tries = 0;
