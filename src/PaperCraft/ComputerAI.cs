@@ -228,7 +228,7 @@ namespace PaperCraft
             list.AddRange(game.enemyCity);
             list.Add(game.enemyCommandBase);
             GameObject result = null;
-            float num = float.PositiveInfinity;
+            float closestSqrMagnitude = float.PositiveInfinity;
             Vector3 position = Vector3.zero;
             // With no current unit, position stays at the origin, so distances are measured from
             // there.
@@ -240,20 +240,15 @@ namespace PaperCraft
             {
                 position = unitCurrent.transform.position;
             }
-            using (List<GameObject>.Enumerator enumerator = list.GetEnumerator())
+            foreach (GameObject outpost in list)
             {
-                while (enumerator.MoveNext())
+                if (outpost != null)
                 {
-                    GameObject gameObject = enumerator.Current;
-                    if (gameObject != null)
+                    float sqrMagnitude = (outpost.transform.position - position).sqrMagnitude;
+                    if (sqrMagnitude < closestSqrMagnitude)
                     {
-                        Vector3 vector = gameObject.transform.position - position;
-                        float sqrMagnitude = vector.sqrMagnitude;
-                        if (sqrMagnitude < num)
-                        {
-                            num = sqrMagnitude;
-                            result = gameObject;
-                        }
+                        closestSqrMagnitude = sqrMagnitude;
+                        result = outpost;
                     }
                 }
             }
@@ -263,22 +258,17 @@ namespace PaperCraft
         Unit GetClosestEnemy()
         {
             Unit result = null;
-            float num = float.PositiveInfinity;
+            float closestSqrMagnitude = float.PositiveInfinity;
             Vector3 position = unitCurrent.transform.position;
-            using (List<Unit>.Enumerator enumerator = enemyResultList.GetEnumerator())
+            foreach (Unit unit in enemyResultList)
             {
-                while (enumerator.MoveNext())
+                if (unit != null)
                 {
-                    Unit unit = enumerator.Current;
-                    if (unit != null)
+                    float sqrMagnitude = (unit.transform.position - position).sqrMagnitude;
+                    if (sqrMagnitude < closestSqrMagnitude)
                     {
-                        Vector3 vector = unit.transform.position - position;
-                        float sqrMagnitude = vector.sqrMagnitude;
-                        if (sqrMagnitude < num)
-                        {
-                            num = sqrMagnitude;
-                            result = unit;
-                        }
+                        closestSqrMagnitude = sqrMagnitude;
+                        result = unit;
                     }
                 }
             }
