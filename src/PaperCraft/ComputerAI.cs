@@ -410,7 +410,7 @@ namespace PaperCraft
         public void AiDecide()
         {
             moveToNode = null;
-            bool flag = false;
+            bool generalMove = false;
             // A unit engages when healthy (above 10) or already in range, unless the base is under
             // attack and the unit is too far from it to help.
             if ((unitCurrent.health > 10 || state == states.CAN_ATTACK) && !baseUnderAttack || (baseUnderAttack && unitCurrent.node.TileCountTo(commandCenter.GetComponent<Unit>().node) <= unitCurrent.moveRange)) {
@@ -421,9 +421,9 @@ namespace PaperCraft
                 for (int i = 0; i < enemyResultList.Count; i++)
                 {
                     Unit unit = enemyResultList[(index + i) % enemyResultList.Count];
-                    int num = unitCurrent.node.TileCountTo(unit.node);
-                    bool flag2 = unitCurrent.CanAttack(unit) || unitCurrent.node.IsInRange(unit.node, unitCurrent.attackRange);
-                    bool flag3 = true;
+                    int tileCount = unitCurrent.node.TileCountTo(unit.node);
+                    bool inAttackRange = unitCurrent.CanAttack(unit) || unitCurrent.node.IsInRange(unit.node, unitCurrent.attackRange);
+                    bool pathFound = true;
                     Outpost component = unit.GetComponent<Outpost>();
                     // Only helicopters may target an air base.
                     if (component && component.outpostType == Outpost.outpostTypes.AIR_BASE && unitCurrent.unitType != Unit.unitTypes.Helicopter)
@@ -432,17 +432,17 @@ namespace PaperCraft
                     }
                     // Targets out of attack range but within three moves, on the same tile level
                     // and not already claimed, are approached instead of attacked.
-                    if (num > unitCurrent.attackRange && num <= (unitCurrent.moveRange * 3) && unit.tileLevel == unitCurrent.tileLevel && unit.targetedBy == null)
+                    if (tileCount > unitCurrent.attackRange && tileCount <= (unitCurrent.moveRange * 3) && unit.tileLevel == unitCurrent.tileLevel && unit.targetedBy == null)
                     {
                         state = states.MOVE_TO_ATTACK;
                         unitEnemy = unit;
                         unitEnemy.targetedBy = unitCurrent;
                         moveToNode = CheckForEmptySpace(unit.node, unitCurrent.tileLevel, true);
-                        flag3 = unitCurrent.MoveTo(moveToNode, true);
+                        pathFound = unitCurrent.MoveTo(moveToNode, true);
                         AiAct();
                         return;
                     }
-                    if (flag2)
+                    if (inAttackRange)
                     {
                         canAttack = true;
                         state = states.ATTACK;
@@ -452,32 +452,32 @@ namespace PaperCraft
                         AiAct();
                         return;
                     }
-                    if ((!flag2 && num > (unitCurrent.moveRange * 3)) || (!flag3))
+                    if ((!inAttackRange && tileCount > (unitCurrent.moveRange * 3)) || (!pathFound))
                     {
-                        flag = true;
+                        generalMove = true;
                     }
                 }
                 // Forced to true, so any enemy not acted on above always falls through to a
                 // general move.
-                flag = true;
-                if (flag && game.units[computerTeam].Count > 0) {
+                generalMove = true;
+                if (generalMove && game.units[computerTeam].Count > 0) {
                     ChooseMove();
                 }
             } else {
-                GameObject gameObject = null;
+                GameObject retreatTarget = null;
                 if (!baseUnderAttack) {
-                    gameObject = ChooseAlliedOutpost();
+                    retreatTarget = ChooseAlliedOutpost();
                 } else {
-                    gameObject = commandCenter;
+                    retreatTarget = commandCenter;
                 }
-                Unit unit2 = null;
+                Unit retreatUnit = null;
                 // Retreat goes to the nearest allied outpost, or to the command center if the base
                 // is under attack.
                 state = states.FLEE;
-                if (gameObject) {
-                    unit2 = gameObject.GetComponent<Unit>();
-                    if (unit2) {
-                        moveToNode = CheckForEmptySpace(unit2.node, unitCurrent.tileLevel, true);
+                if (retreatTarget) {
+                    retreatUnit = retreatTarget.GetComponent<Unit>();
+                    if (retreatUnit) {
+                        moveToNode = CheckForEmptySpace(retreatUnit.node, unitCurrent.tileLevel, true);
                         AiAct();
                         baseUnderAttack = false;
                         return;
@@ -562,15 +562,15 @@ namespace PaperCraft
                 case states.ATTACK:
                     // Number of hits needed to kill the target; a zero damage value would throw
                     // here.
-                    int a = unitEnemy.health / game.CalculateDamage(unitEnemy.unitType.ToString(), unitCurrent, 100);
+                    int hitsToKill = unitEnemy.health / game.CalculateDamage(unitEnemy.unitType.ToString(), unitCurrent, 100);
                     // Range's int overload excludes the maximum, so with fewer than two moves this
                     // yields 1.
-                    int num = UnityEngine.Random.Range(1, game.moves);
-                    if (num <= 2 || game.difficulty == GameController.difficultyLevels.NORMAL)
+                    int randomMoves = UnityEngine.Random.Range(1, game.moves);
+                    if (randomMoves <= 2 || game.difficulty == GameController.difficultyLevels.NORMAL)
                     {
                         // Hits are capped at the remaining moves and are always at least one;
                         // otherwise the count is random.
-                        repeat = Mathf.Max(1, Mathf.Min(game.moves, a));
+                        repeat = Mathf.Max(1, Mathf.Min(game.moves, hitsToKill));
                     }
                     else
                     {
@@ -636,8 +636,8 @@ namespace PaperCraft
                     {
                         // Healing happens only once the unit is within move range of the retreat
                         // tile; until then it walks there.
-                        bool flag = unitCurrent.node.TileCountTo(moveToNode) <= unitCurrent.moveRange;
-                        if (!flag)
+                        bool withinMoveRange = unitCurrent.node.TileCountTo(moveToNode) <= unitCurrent.moveRange;
+                        if (!withinMoveRange)
                         {
                             if (!unitCurrent.MoveTo(moveToNode, ref unitCurrent.moveRange, null, null))
                             {
@@ -650,8 +650,8 @@ namespace PaperCraft
                         else if (unitCurrent.health <= 10)
                         {
                             // Health of 10 or less gives 0 here, so Max forces at least one heal.
-                            int a2 = unitCurrent.health / 10;
-                            repeat = Mathf.Max(1, Mathf.Min(game.moves, a2));
+                            int heals = unitCurrent.health / 10;
+                            repeat = Mathf.Max(1, Mathf.Min(game.moves, heals));
                             InvokeRepeatAction();
                         }
                         else
