@@ -28,8 +28,7 @@ public class FadeAtDistance : MonoBehaviour
 		}
 		mats = new List<List<Material>>();
 		renderers = transform.GetComponentsInChildren<Renderer>();
-		Renderer[] componentsInChildren = transform.GetComponentsInChildren<Renderer>();
-		foreach (Renderer rend in componentsInChildren)
+		foreach (Renderer rend in renderers)
 		{
 			if (rend)
 			{
